@@ -145,10 +145,9 @@ public static class QuestionHtmlClipboardParser
 
         if (choiceNodes.Count > 0)
         {
-            sb.Append($" [選択肢: {string.Join(" / ", choiceNodes)}");
+            sb.Append($" [選択肢: {string.Join(" / ", choiceNodes)}]");
         }
 
-        sb.Append(']');
         return sb.ToString();
     }
 }

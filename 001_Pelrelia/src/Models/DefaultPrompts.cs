@@ -53,7 +53,7 @@ public static class DefaultPrompts
     public const string ClipboardUserMessage =
         "The following was copied from the user's clipboard. Analyze it and answer according to your instructions:\n\n";
 
-    public static bool IsLegacyPrompt(string instructions, string userMessage) =>
+    public static bool IsLegacyPrompt(string instructions, string userMessage = LegacyUserMessageV1) =>
         string.Equals(instructions?.Trim(), LegacyAnalysisV1, StringComparison.Ordinal)
         && string.Equals(userMessage?.Trim(), LegacyUserMessageV1, StringComparison.Ordinal);
 }

@@ -470,10 +470,10 @@ public partial class SettingsWindow : Window
         var editor = new ScreenRegionEditorWindow(
             title: "Set screenshot area",
             instruction: "Drag the center to move. Drag any edge or corner to resize. Ctrl+Alt+S captures only this area.",
-            badgeText: "Screenshot area",
+            regionHint: "Screenshot area",
             saveButtonText: "Save area",
-            left: Config.CaptureRegionLeft,
-            top: Config.CaptureRegionTop,
+            screenLeft: Config.CaptureRegionLeft,
+            screenTop: Config.CaptureRegionTop,
             width: Config.CaptureRegionWidth,
             height: Config.CaptureRegionHeight)
         {
@@ -512,10 +512,10 @@ public partial class SettingsWindow : Window
         var editor = new ScreenRegionEditorWindow(
             title: "Position text region",
             instruction: "Drag the center to move. Drag any edge or corner to resize.",
-            badgeText: "Answer text appears here",
+            regionHint: "Answer text appears here",
             saveButtonText: "Save region",
-            left: Config.TextRegionLeft,
-            top: Config.TextRegionTop,
+            screenLeft: Config.TextRegionLeft,
+            screenTop: Config.TextRegionTop,
             width: Config.TextRegionWidth > 0 ? Config.TextRegionWidth : 480,
             height: Config.TextRegionHeight > 0 ? Config.TextRegionHeight : 360)
         {

@@ -1,0 +1,6 @@
+namespace Pelrelia.Models;
+
+public sealed class AiResult
+{
+    public required string Text { get; init; }
+}

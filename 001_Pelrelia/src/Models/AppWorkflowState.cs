@@ -1,0 +1,11 @@
+namespace Pelrelia.Models;
+
+public enum AppWorkflowState
+{
+    Idle,
+    Capturing,
+    Processing,
+    ResultReady,
+    OverlayVisible,
+    Error
+}

@@ -1,0 +1,8 @@
+namespace Pelrelia.Models;
+
+public enum CaptureScope
+{
+    FullDesktop,
+    ActiveMonitor,
+    CustomRegion
+}

@@ -1,0 +1,9 @@
+namespace Pelrelia.Models;
+
+public enum IndicatorCorner
+{
+    TopLeft,
+    TopRight,
+    BottomLeft,
+    BottomRight
+}

@@ -1,0 +1,11 @@
+namespace Pelrelia.Models;
+
+public enum IndicatorDotStatus
+{
+    Hidden,
+    CaptureJustMade,
+    Processing,
+    Ready,
+    Viewing,
+    Error
+}

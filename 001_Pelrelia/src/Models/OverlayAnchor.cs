@@ -1,0 +1,9 @@
+namespace Pelrelia.Models;
+
+public enum OverlayAnchor
+{
+    TopLeft,
+    CenterLeft,
+    TopRight,
+    Center
+}
