@@ -56,9 +56,10 @@ namespace Pelrelia.Windows
 			{
 				return;
 			}
-			// Deltas are taken from this start point against the saved start geometry. Each move
-			// recomputes from the start instead of adding up increments.
-			this._dragStartScreen = base.PointToScreen(e.GetPosition(this));
+			// Deltas are taken from this start point, in the same layout units as the margins,
+			// against the saved start geometry. Each move recomputes from the start instead of
+			// adding up increments.
+			this._dragStartPoint = e.GetPosition(this);
 			this._dragStartLeft = this.RegionBox.Margin.Left;
 			this._dragStartTop = this.RegionBox.Margin.Top;
 			this._dragStartWidth = this.RegionBox.Width;
@@ -72,9 +73,9 @@ namespace Pelrelia.Windows
 		{
 			if (this._dragMode != ScreenRegionEditorWindow.RegionDragMode.None)
 			{
-				Point current = base.PointToScreen(e.GetPosition(this));
-				double dx = current.X - this._dragStartScreen.X;
-				double dy = current.Y - this._dragStartScreen.Y;
+				Point current = e.GetPosition(this);
+				double dx = current.X - this._dragStartPoint.X;
+				double dy = current.Y - this._dragStartPoint.Y;
 				this.ApplyDrag(dx, dy);
 				return;
 			}
@@ -276,7 +277,7 @@ namespace Pelrelia.Windows
 
 		private ScreenRegionEditorWindow.RegionDragMode _dragMode;
 
-		private Point _dragStartScreen;
+		private Point _dragStartPoint;
 
 		private double _dragStartLeft;
 

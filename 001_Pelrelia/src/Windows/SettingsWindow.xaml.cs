@@ -390,7 +390,7 @@ public partial class SettingsWindow : Window
 
     private void UpdateTextRegionSummary(AppConfig config)
     {
-        if (!config.UseCustomTextRegion)
+        if (UseCustomTextRegionBox.IsChecked != true)
         {
             TextRegionSummary.Text = "Using preset corner below. Click the button above to switch to a custom text box.";
             return;

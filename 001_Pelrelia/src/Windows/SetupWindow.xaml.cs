@@ -125,8 +125,8 @@ public partial class SetupWindow : Window
         catch (Exception ex)
         {
             _logger.Error("Setup API test failed", ex);
-            SetApiTestStatus(ex.Message, isError: true);
             SetSetupBusy(busy: false);
+            SetApiTestStatus(ex.Message, isError: true);
             return;
         }
 
