@@ -1,10 +1,7 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 
 namespace Pelrelia.Windows
 {
@@ -24,245 +21,238 @@ namespace Pelrelia.Windows
 
 		public ScreenRegionEditorWindow(string title, string instruction, string regionHint, string saveButtonText, double screenLeft, double screenTop, double width, double height)
 		{
-			this.InitializeComponent();
-			base.Title = title;
-			this.InstructionText.Text = instruction;
-			this.RegionHintText.Text = regionHint;
-			this.SaveRegionButton.Content = saveButtonText;
+			InitializeComponent();
+			Title = title;
+			InstructionText.Text = instruction;
+			RegionHintText.Text = regionHint;
+			SaveRegionButton.Content = saveButtonText;
 			// Work area and placement are applied on Loaded, so the region is set against the
 			// final window bounds.
-			base.Loaded += delegate(object _, RoutedEventArgs _)
+			Loaded += (_, _) =>
 			{
-				this._workArea = SystemParameters.WorkArea;
-				base.Left = this._workArea.Left;
-				base.Top = this._workArea.Top;
-				base.Width = this._workArea.Width;
-				base.Height = this._workArea.Height;
+				_workArea = SystemParameters.WorkArea;
+				Left = _workArea.Left;
+				Top = _workArea.Top;
+				Width = _workArea.Width;
+				Height = _workArea.Height;
 				// The window covers the work area and the box is placed by its margin, so screen
 				// coordinates are shifted to be relative to the work area.
-				double left = screenLeft - this._workArea.Left;
-				double top = screenTop - this._workArea.Top;
-				this.SetRegion(left, top, width, height);
+				double left = screenLeft - _workArea.Left;
+				double top = screenTop - _workArea.Top;
+				SetRegion(left, top, width, height);
 			};
-			this.RegionBox.MouseLeftButtonDown += this.OnRegionMouseDown;
-			this.RegionBox.MouseMove += this.OnRegionMouseMove;
-			this.RegionBox.MouseLeftButtonUp += this.OnRegionMouseUp;
+			RegionBox.MouseLeftButtonDown += OnRegionMouseDown;
+			RegionBox.MouseMove += OnRegionMouseMove;
+			RegionBox.MouseLeftButtonUp += OnRegionMouseUp;
 		}
 
 		private void OnRegionMouseDown(object sender, MouseButtonEventArgs e)
 		{
-			this._dragMode = this.HitTest(e.GetPosition(this.RegionBox));
-			if (this._dragMode == ScreenRegionEditorWindow.RegionDragMode.None)
+			_dragMode = HitTest(e.GetPosition(RegionBox));
+			if (_dragMode == RegionDragMode.None)
 			{
 				return;
 			}
 			// Deltas are taken from this start point, in the same layout units as the margins,
 			// against the saved start geometry. Each move recomputes from the start instead of
 			// adding up increments.
-			this._dragStartPoint = e.GetPosition(this);
-			this._dragStartLeft = this.RegionBox.Margin.Left;
-			this._dragStartTop = this.RegionBox.Margin.Top;
-			this._dragStartWidth = this.RegionBox.Width;
-			this._dragStartHeight = this.RegionBox.Height;
+			_dragStartPoint = e.GetPosition(this);
+			_dragStartLeft = RegionBox.Margin.Left;
+			_dragStartTop = RegionBox.Margin.Top;
+			_dragStartWidth = RegionBox.Width;
+			_dragStartHeight = RegionBox.Height;
 			// Capture keeps move and release events coming when a fast drag leaves the box.
-			this.RegionBox.CaptureMouse();
+			RegionBox.CaptureMouse();
 			e.Handled = true;
 		}
 
 		private void OnRegionMouseMove(object sender, MouseEventArgs e)
 		{
-			if (this._dragMode != ScreenRegionEditorWindow.RegionDragMode.None)
+			if (_dragMode != RegionDragMode.None)
 			{
 				Point current = e.GetPosition(this);
-				double dx = current.X - this._dragStartPoint.X;
-				double dy = current.Y - this._dragStartPoint.Y;
-				this.ApplyDrag(dx, dy);
+				double dx = current.X - _dragStartPoint.X;
+				double dy = current.Y - _dragStartPoint.Y;
+				ApplyDrag(dx, dy);
 				return;
 			}
 			// The hover cursor is only updated while no drag is in progress.
-			this.RegionBox.Cursor = ScreenRegionEditorWindow.CursorForMode(this.HitTest(e.GetPosition(this.RegionBox)));
+			RegionBox.Cursor = CursorForMode(HitTest(e.GetPosition(RegionBox)));
 		}
 
 		private void OnRegionMouseUp(object sender, MouseButtonEventArgs e)
 		{
-			this._dragMode = ScreenRegionEditorWindow.RegionDragMode.None;
-			this.RegionBox.ReleaseMouseCapture();
-			this.RegionBox.Cursor = ScreenRegionEditorWindow.CursorForMode(this.HitTest(e.GetPosition(this.RegionBox)));
+			_dragMode = RegionDragMode.None;
+			RegionBox.ReleaseMouseCapture();
+			RegionBox.Cursor = CursorForMode(HitTest(e.GetPosition(RegionBox)));
 		}
 
-		private ScreenRegionEditorWindow.RegionDragMode HitTest(Point point)
+		private RegionDragMode HitTest(Point point)
 		{
 			// ActualWidth and ActualHeight are 0 before the first layout pass, so the requested
 			// size is used instead.
-			double width = (this.RegionBox.ActualWidth > 0.0) ? this.RegionBox.ActualWidth : this.RegionBox.Width;
-			double height = (this.RegionBox.ActualHeight > 0.0) ? this.RegionBox.ActualHeight : this.RegionBox.Height;
-			bool left = point.X <= 12.0;
-			bool right = point.X >= width - 12.0;
-			bool top = point.Y <= 12.0;
-			bool bottom = point.Y >= height - 12.0;
-			bool topLeft = point.X <= 16.0 && point.Y <= 16.0;
-			bool topRight = point.X >= width - 16.0 && point.Y <= 16.0;
-			bool bottomLeft = point.X <= 16.0 && point.Y >= height - 16.0;
-			bool bottomRight = point.X >= width - 16.0 && point.Y >= height - 16.0;
+			double width = (RegionBox.ActualWidth > 0.0) ? RegionBox.ActualWidth : RegionBox.Width;
+			double height = (RegionBox.ActualHeight > 0.0) ? RegionBox.ActualHeight : RegionBox.Height;
+			bool left = point.X <= EdgeHitThickness;
+			bool right = point.X >= width - EdgeHitThickness;
+			bool top = point.Y <= EdgeHitThickness;
+			bool bottom = point.Y >= height - EdgeHitThickness;
+			bool topLeft = point.X <= CornerHitThickness && point.Y <= CornerHitThickness;
+			bool topRight = point.X >= width - CornerHitThickness && point.Y <= CornerHitThickness;
+			bool bottomLeft = point.X <= CornerHitThickness && point.Y >= height - CornerHitThickness;
+			bool bottomRight = point.X >= width - CornerHitThickness && point.Y >= height - CornerHitThickness;
 			// Corner zones (16) overlap the edge zones (12), so corners are tested before edges.
 			// On a very small box several flags can be true, and bottom-right takes priority.
 			if (bottomRight)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeBottomRight;
+				return RegionDragMode.ResizeBottomRight;
 			}
 			if (topLeft)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeTopLeft;
+				return RegionDragMode.ResizeTopLeft;
 			}
 			if (topRight)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeTopRight;
+				return RegionDragMode.ResizeTopRight;
 			}
 			if (bottomLeft)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeBottomLeft;
+				return RegionDragMode.ResizeBottomLeft;
 			}
 			if (left)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeLeft;
+				return RegionDragMode.ResizeLeft;
 			}
 			if (right)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeRight;
+				return RegionDragMode.ResizeRight;
 			}
 			if (top)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeTop;
+				return RegionDragMode.ResizeTop;
 			}
 			if (bottom)
 			{
-				return ScreenRegionEditorWindow.RegionDragMode.ResizeBottom;
+				return RegionDragMode.ResizeBottom;
 			}
-			return ScreenRegionEditorWindow.RegionDragMode.Move;
+			return RegionDragMode.Move;
 		}
 
-		private static Cursor CursorForMode(ScreenRegionEditorWindow.RegionDragMode mode)
+		private static Cursor CursorForMode(RegionDragMode mode)
 		{
-			Cursor result;
 			switch (mode)
 			{
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeLeft:
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeRight:
-				result = Cursors.SizeWE;
-				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeTop:
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeBottom:
-				result = Cursors.SizeNS;
-				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeTopLeft:
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeBottomRight:
-				result = Cursors.SizeNWSE;
-				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeTopRight:
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeBottomLeft:
-				result = Cursors.SizeNESW;
-				break;
+			case RegionDragMode.ResizeLeft:
+			case RegionDragMode.ResizeRight:
+				return Cursors.SizeWE;
+			case RegionDragMode.ResizeTop:
+			case RegionDragMode.ResizeBottom:
+				return Cursors.SizeNS;
+			case RegionDragMode.ResizeTopLeft:
+			case RegionDragMode.ResizeBottomRight:
+				return Cursors.SizeNWSE;
+			case RegionDragMode.ResizeTopRight:
+			case RegionDragMode.ResizeBottomLeft:
+				return Cursors.SizeNESW;
 			default:
-				result = Cursors.SizeAll;
-				break;
+				return Cursors.SizeAll;
 			}
-			return result;
 		}
 
 		private void ApplyDrag(double dx, double dy)
 		{
-			double left = this._dragStartLeft;
-			double top = this._dragStartTop;
-			double width = this._dragStartWidth;
-			double height = this._dragStartHeight;
-			switch (this._dragMode)
+			double left = _dragStartLeft;
+			double top = _dragStartTop;
+			double width = _dragStartWidth;
+			double height = _dragStartHeight;
+			switch (_dragMode)
 			{
-			case ScreenRegionEditorWindow.RegionDragMode.Move:
-				this.SetRegion(left + dx, top + dy, width, height);
+			case RegionDragMode.Move:
+				SetRegion(left + dx, top + dy, width, height);
 				return;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeRight:
-				width = this._dragStartWidth + dx;
+			case RegionDragMode.ResizeRight:
+				width = _dragStartWidth + dx;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeBottom:
-				height = this._dragStartHeight + dy;
+			case RegionDragMode.ResizeBottom:
+				height = _dragStartHeight + dy;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeBottomRight:
-				width = this._dragStartWidth + dx;
-				height = this._dragStartHeight + dy;
+			case RegionDragMode.ResizeBottomRight:
+				width = _dragStartWidth + dx;
+				height = _dragStartHeight + dy;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeLeft:
-				width = this._dragStartWidth - dx;
-				left = this._dragStartLeft + dx;
+			case RegionDragMode.ResizeLeft:
+				width = _dragStartWidth - dx;
+				left = _dragStartLeft + dx;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeTop:
-				height = this._dragStartHeight - dy;
-				top = this._dragStartTop + dy;
+			case RegionDragMode.ResizeTop:
+				height = _dragStartHeight - dy;
+				top = _dragStartTop + dy;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeTopLeft:
-				width = this._dragStartWidth - dx;
-				left = this._dragStartLeft + dx;
-				height = this._dragStartHeight - dy;
-				top = this._dragStartTop + dy;
+			case RegionDragMode.ResizeTopLeft:
+				width = _dragStartWidth - dx;
+				left = _dragStartLeft + dx;
+				height = _dragStartHeight - dy;
+				top = _dragStartTop + dy;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeTopRight:
-				width = this._dragStartWidth + dx;
-				height = this._dragStartHeight - dy;
-				top = this._dragStartTop + dy;
+			case RegionDragMode.ResizeTopRight:
+				width = _dragStartWidth + dx;
+				height = _dragStartHeight - dy;
+				top = _dragStartTop + dy;
 				break;
-			case ScreenRegionEditorWindow.RegionDragMode.ResizeBottomLeft:
-				width = this._dragStartWidth - dx;
-				left = this._dragStartLeft + dx;
-				height = this._dragStartHeight + dy;
+			case RegionDragMode.ResizeBottomLeft:
+				width = _dragStartWidth - dx;
+				left = _dragStartLeft + dx;
+				height = _dragStartHeight + dy;
 				break;
 			}
 			// Only these modes move the left or top edge, so only they need re-anchoring after the
 			// minimum clamp. The right and bottom modes get their minimum from SetRegion.
-			if (this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeLeft || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTop || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTopLeft || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTopRight || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeBottomLeft)
+			if (_dragMode == RegionDragMode.ResizeLeft || _dragMode == RegionDragMode.ResizeTop || _dragMode == RegionDragMode.ResizeTopLeft || _dragMode == RegionDragMode.ResizeTopRight || _dragMode == RegionDragMode.ResizeBottomLeft)
 			{
-				width = Math.Max(120.0, width);
-				height = Math.Max(80.0, height);
-				if (this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeLeft || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTopLeft || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeBottomLeft)
+				width = Math.Max(MinRegionWidth, width);
+				height = Math.Max(MinRegionHeight, height);
+				if (_dragMode == RegionDragMode.ResizeLeft || _dragMode == RegionDragMode.ResizeTopLeft || _dragMode == RegionDragMode.ResizeBottomLeft)
 				{
 					// Keeps the right edge fixed after the minimum-size clamp. For example, with
 					// start left 100, width 200 and dx 150, the width of 50 becomes 120, so left =
 					// 100 + (200 - 120) = 180, and the right edge stays at 300.
-					left = this._dragStartLeft + (this._dragStartWidth - width);
+					left = _dragStartLeft + (_dragStartWidth - width);
 				}
-				if (this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTop || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTopLeft || this._dragMode == ScreenRegionEditorWindow.RegionDragMode.ResizeTopRight)
+				if (_dragMode == RegionDragMode.ResizeTop || _dragMode == RegionDragMode.ResizeTopLeft || _dragMode == RegionDragMode.ResizeTopRight)
 				{
 					// Keeps the bottom edge fixed when the minimum height overrides the drag, in
 					// the same way as the left-edge case.
-					top = this._dragStartTop + (this._dragStartHeight - height);
+					top = _dragStartTop + (_dragStartHeight - height);
 				}
 			}
-			this.SetRegion(left, top, width, height);
+			SetRegion(left, top, width, height);
 		}
 
 		private void SetRegion(double left, double top, double width, double height)
 		{
-			width = Math.Max(120.0, width);
-			height = Math.Max(80.0, height);
+			width = Math.Max(MinRegionWidth, width);
+			height = Math.Max(MinRegionHeight, height);
 			// The Max keeps the clamp's maximum at or above 0 when the region is wider than the
 			// work area. Otherwise Math.Clamp would throw.
-			left = Math.Clamp(left, 0.0, Math.Max(0.0, this._workArea.Width - width));
+			left = Math.Clamp(left, 0.0, Math.Max(0.0, _workArea.Width - width));
 			// Keeps the box below the 48-high toolbar strip at the top of the grid. The Max stops
 			// Math.Clamp from getting a maximum below its minimum, which throws, when the region
 			// is taller than the space left.
-			top = Math.Clamp(top, 48.0, Math.Max(48.0, this._workArea.Height - height));
-			this.RegionBox.Margin = new Thickness(left, top, 0.0, 0.0);
-			this.RegionBox.Width = width;
-			this.RegionBox.Height = height;
+			top = Math.Clamp(top, 48.0, Math.Max(48.0, _workArea.Height - height));
+			RegionBox.Margin = new Thickness(left, top, 0.0, 0.0);
+			RegionBox.Width = width;
+			RegionBox.Height = height;
 		}
 
 		private void OnSave(object sender, RoutedEventArgs e)
 		{
 			// Turns the work-area-relative margin back into screen coordinates for the caller.
-			this.ResultLeft = this._workArea.Left + this.RegionBox.Margin.Left;
-			this.ResultTop = this._workArea.Top + this.RegionBox.Margin.Top;
-			this.ResultWidth = this.RegionBox.Width;
-			this.ResultHeight = this.RegionBox.Height;
-			base.DialogResult = new bool?(true);
-			base.Close();
+			ResultLeft = _workArea.Left + RegionBox.Margin.Left;
+			ResultTop = _workArea.Top + RegionBox.Margin.Top;
+			ResultWidth = RegionBox.Width;
+			ResultHeight = RegionBox.Height;
+			DialogResult = true;
+			Close();
 		}
 
 		private const double MinRegionWidth = 120.0;
@@ -275,7 +265,7 @@ namespace Pelrelia.Windows
 
 		private Rect _workArea;
 
-		private ScreenRegionEditorWindow.RegionDragMode _dragMode;
+		private RegionDragMode _dragMode;
 
 		private Point _dragStartPoint;
 
