@@ -146,7 +146,7 @@ public partial class SettingsWindow : Window
 
     private void UpdateCustomModelVisibility()
     {
-        var isCustom = ModelCombo.SelectedItem is OpenAIModelOption option && option.Id == "__custom__";
+        var isCustom = ModelCombo.SelectedItem is OpenAIModelOption option && option.Id == OpenAIModelOptions.CustomSentinel;
         CustomModelPanel.Visibility = isCustom ? Visibility.Visible : Visibility.Collapsed;
     }
 
@@ -217,7 +217,7 @@ public partial class SettingsWindow : Window
         Config.ImageMaxWidth = int.TryParse(ImageMaxWidthBox.Text, out var w) ? w : Config.ImageMaxWidth;
         // Opacity is held to 0.05–0.5. For example, 0.8 is saved as 0.5 and 0 is saved as 0.05.
         Config.OverlayOpacity = double.TryParse(OverlayOpacityBox.Text, out var o)
-            ? Math.Clamp(o, 0.05, 0.5)
+            ? Math.Clamp(o, OverlayOpacitySettings.Min, OverlayOpacitySettings.Max)
             : Config.OverlayOpacity;
         Config.OverlayFontSize = double.TryParse(OverlayFontSizeBox.Text, out var f) ? f : Config.OverlayFontSize;
         Config.OverlayTextColor = OverlayColorPicker.SelectedHex;
@@ -372,7 +372,7 @@ public partial class SettingsWindow : Window
         if (ModelCombo.SelectedItem is not OpenAIModelOption option)
             return Config.ModelName;
 
-        return option.Id == "__custom__" ? CustomModelBox.Text.Trim() : option.Id;
+        return option.Id == OpenAIModelOptions.CustomSentinel ? CustomModelBox.Text.Trim() : option.Id;
     }
 
     private string GetApiKeyFromUi() => ApiKeyBox.Password.Trim();

@@ -70,7 +70,7 @@ public partial class SetupWindow : Window
 
     private void UpdateCustomModelVisibility()
     {
-        var isCustom = ModelCombo.SelectedItem is OpenAIModelOption { Id: "__custom__" };
+        var isCustom = ModelCombo.SelectedItem is OpenAIModelOption { Id: OpenAIModelOptions.CustomSentinel };
         CustomModelPanel.Visibility = isCustom ? Visibility.Visible : Visibility.Collapsed;
     }
 
@@ -85,7 +85,7 @@ public partial class SetupWindow : Window
             return Config.ModelName;
         }
 
-        return option.Id == "__custom__"
+        return option.Id == OpenAIModelOptions.CustomSentinel
             ? CustomModelBox.Text.Trim()
             : option.Id;
     }
