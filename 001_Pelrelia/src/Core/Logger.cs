@@ -1,5 +1,4 @@
 using System.IO;
-using Interop.Win32;
 
 namespace Pelrelia.Core;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Interop.Win32;
+namespace Pelrelia.Core;
 
 internal static class ExceptionFormatter
 {
