@@ -1,8 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Interop;
-using System.Windows.Threading;
-using Pelrelia.Hotkeys;
 
 namespace Pelrelia.Hotkeys;
 

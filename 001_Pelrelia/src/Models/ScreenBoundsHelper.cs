@@ -10,11 +10,11 @@ public static class ScreenBoundsHelper
     /// </summary>
     public static (double Left, double Top, double Width, double Height) GetVirtualScreenBounds()
     {
-        var left = SystemParameters.VirtualScreenLeft;
-        var top = SystemParameters.VirtualScreenTop;
-        var width = SystemParameters.VirtualScreenWidth;
-        var height = SystemParameters.VirtualScreenHeight;
-        return (left, top, width, height);
+        return (
+            SystemParameters.VirtualScreenLeft,
+            SystemParameters.VirtualScreenTop,
+            SystemParameters.VirtualScreenWidth,
+            SystemParameters.VirtualScreenHeight);
     }
 
     public static void EnsureCaptureRegionDefaults(AppConfig config)

@@ -118,7 +118,7 @@ public sealed class TrayIconService : IDisposable
             IndicatorDotStatus.Viewing =>
                 $"Viewing ({OverlayOpacitySettings.ToPercent(snap.DisplayOverlayOpacity)}%) — Ctrl+Alt Up/Down opacity, O to hide",
             IndicatorDotStatus.Error => "Error (red dot)",
-            _ => (string?)null
+            _ => null
         };
 
         if (dotLabel is not null)
